@@ -90,8 +90,9 @@ namespace AppServer
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
+            object[] values = Values(Row);
             lock (providers)
-                return Find(ProviderName).Records.FirstOrDefault(r => Holds(r, Values(Row)));
+                return Find(ProviderName).Records.FirstOrDefault(r => Holds(r, values));
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
