@@ -84,12 +84,12 @@ namespace KNmRcNSwBD
                 object _as_applyupdates = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (_as_applyupdates == null) ? System.DBNull.Value : _as_applyupdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                object _as_applyupdates = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (_as_applyupdates == null) ? System.DBNull.Value : _as_applyupdates;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -514,8 +514,8 @@ namespace KNmRcNSwBD
         }
 
         /// <summary>
-        /// Communication and timeout failures trigger a reconnect and one retry. The SQL is
-        /// re-sent, so a statement the server already ran may run twice.
+        /// Communication and timeout failures trigger a reconnect. Only after a communication
+        /// failure is the SQL re-sent: after a timeout the server may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -547,15 +547,11 @@ namespace KNmRcNSwBD
                 pDataOUT = pDataOUT_out;
                 return r;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                object[] pDataIN_wcf = (object[])pDataIN;
-                object[] pDataOUT_out;
-                int r = com.EjecutarSQL(pDataIN_wcf, out pDataOUT_out, out pStError);
-                pDataOUT = pDataOUT_out;
-                return r;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

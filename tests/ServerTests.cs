@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using Xunit;
 
@@ -59,6 +61,17 @@ namespace KNmRcNSwBD.Tests
             return (object[])records;
         }
 
+        /// <summary>
+        /// Makes the stand-in answer later than the channel waits, so that a call times out after
+        /// the server has served it.
+        /// </summary>
+        void SlowDown()
+        {
+            var channel = (IContextChannel)typeof(KNmRcNSw).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(com);
+            channel.OperationTimeout = TimeSpan.FromSeconds(0.5);
+            servers[0].ReplyDelay = TimeSpan.FromSeconds(1.5);
+        }
+
         [Fact]
         public void LogInGivesTheUserAndAWrongPasswordGivesOneAndItsText()
         {
@@ -97,6 +110,12 @@ namespace KNmRcNSwBD.Tests
             com.AS_Execute("clientes", "DELETE", ref parameters, ref owner);
 
             Assert.Equal(new object[] { new object[] { 2, "Luis" } }, GetRecords("", out _));
+
+            // A delta that timed out after the server applied it is not sent again.
+            SlowDown();
+            Assert.Contains(WithoutServerTests.Inactivity, Assert.Throws<COMException>(AddClients).Message);
+            servers[0].ReplyDelay = TimeSpan.Zero;
+            Assert.Equal(3, GetRecords("", out _).Length);
         }
 
         [Fact]
@@ -137,6 +156,10 @@ namespace KNmRcNSwBD.Tests
             Assert.Equal(0, com.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
             Assert.Equal("", error);
+
+            // Nor is a statement that timed out after the server ran it.
+            SlowDown();
+            Assert.Contains(WithoutServerTests.Inactivity, Assert.Throws<COMException>(() => com.EjecutarSQL(new object[] { "UPDATE" }, out _, out _)).Message);
         }
 
         [Fact]

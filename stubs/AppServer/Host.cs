@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using KNmRcNSwBD.ServiceReference;
@@ -35,6 +36,9 @@ namespace AppServer
             this.user = user;
             this.password = password;
         }
+
+        /// <summary>How long each reply waits once its request has been served, as on a slow server.</summary>
+        public TimeSpan ReplyDelay { get; set; }
 
         public void Start()
         {
@@ -95,6 +99,7 @@ namespace AppServer
                     {
                         Message request = encoder.ReadMessage(new ArraySegment<byte>(Read(stream, ReadSize(stream))), buffers);
                         ArraySegment<byte> reply = encoder.WriteMessage(Dispatch(service, request), int.MaxValue, buffers);
+                        Thread.Sleep(ReplyDelay);
                         stream.WriteByte(0x06);
                         WriteSize(stream, reply.Count);
                         stream.Write(reply.Array, reply.Offset, reply.Count);
