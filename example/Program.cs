@@ -15,9 +15,9 @@ var com = new KNmRcNSw();
 try
 {
     com.Set_Appserver(args[0], args[1]);
-    // ProgramLogin gives 0 also when the server can't be reached, with the failure's text.
+    // ProgramLogin gives 1 and the failure's text for a refused login or an unreachable server.
     int login = com.ProgramLogin(new object[] { args[2], args[3] }, out object user, out string error);
-    if (login != 0 || error != "")
+    if (login != 0)
     {
         Console.WriteLine("ProgramLogin: " + login + " " + error);
         return 1;

@@ -289,8 +289,8 @@ namespace KNmRcNSwBD
 
 
         /// <summary>
-        /// Stores the login input so InicializaServer can replay it later. It returns 0 on
-        /// communication or timeout failure, so callers must also check p_txtError.
+        /// Stores the login input so InicializaServer can replay it later. It returns 1, the
+        /// failure code, with the failure's text on communication or timeout failure.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -317,13 +317,13 @@ namespace KNmRcNSwBD
                 // could recurse.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

@@ -34,7 +34,7 @@ namespace KNmRcNSwBD.Tests
         {
             var com = Unreachable();
 
-            Assert.Equal(0, com.ProgramLogin(new object[] { "usuario", "clave" }, out object dataOut, out string error));
+            Assert.Equal(1, com.ProgramLogin(new object[] { "usuario", "clave" }, out object dataOut, out string error));
             Assert.Equal(0, dataOut);
             Assert.False(string.IsNullOrEmpty(error));
 
