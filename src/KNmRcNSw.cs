@@ -58,6 +58,8 @@ namespace KNmRcNSwBD
             g_valueA = valueA;
             g_valueB = valueB;
             KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF>(valueA,valueB);
+            // The channel being replaced is released, not left open.
+            ((IClientChannel)com)?.Abort();
             com = serviceWrapper.Channel;
             return;
         }
