@@ -157,7 +157,7 @@ namespace KNmRcNSwBD.Tests
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
             Assert.Equal("", error);
 
-            // Nor is a statement that timed out after the server ran it.
+            // A statement that timed out after the server ran it is not sent again.
             SlowDown();
             Assert.Contains(WithoutServerTests.Inactivity, Assert.Throws<COMException>(() => com.EjecutarSQL(new object[] { "UPDATE" }, out _, out _)).Message);
         }
