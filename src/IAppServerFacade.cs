@@ -11,7 +11,7 @@ namespace KNmRcNSwBD
     [Guid("BDCF6EA3-7EA7-4B70-B8F3-96E3362EB3B7")]
     public interface IAppServerFacade
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

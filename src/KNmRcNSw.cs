@@ -29,8 +29,8 @@ namespace KNmRcNSwBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA; 
-        string g_valueB;
+        string g_server; 
+        string g_service;
 
         public KNmRcNSw() { }
 
@@ -43,7 +43,7 @@ namespace KNmRcNSwBD
         {
             // A CommunicationException leaves the channel faulted and unusable, so a fresh channel
             // must be built before the replayed login.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             // Needs a prior ProgramLogin to have stored g_data_in; the retry path depends on it.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)            
                 throw new COMException(g_Txterror);
@@ -53,11 +53,11 @@ namespace KNmRcNSwBD
         /// Must be called before any other member, because com stays null until here. The two
         /// values are kept so InicializaServer can reconnect with them.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF>(valueA,valueB);
+            g_server = server;
+            g_service = service;
+            KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmRcNSwWCF>(server,service);
             // The channel being replaced is released, not left open.
             ((IClientChannel)com)?.Abort();
             com = serviceWrapper.Channel;
