@@ -61,7 +61,6 @@ namespace KNmRcNSwBD
             // The channel being replaced is released, not left open.
             ((IClientChannel)com)?.Abort();
             com = serviceWrapper.Channel;
-            return;
         }
 
         #region APPSERVER
@@ -301,10 +300,9 @@ namespace KNmRcNSwBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object array; any other type becomes a COMException through
                 // the generic handler.
-                object[] p_data_in_wcf = (object[])p_data_in;
                 object[] p_data_out_wcf;
 
-                int r = com.ProgramLogin(p_data_in_wcf, out p_data_out_wcf, out p_txtError); 
+                int r = com.ProgramLogin((object[])p_data_in, out p_data_out_wcf, out p_txtError); 
                 p_data_out = p_data_out_wcf;
                 return r;
             }
@@ -432,9 +430,8 @@ namespace KNmRcNSwBD
         {
             try
             {
-                object[] pArrPrograma_in_wcf = (object[])pArrPrograma;
                 object[] pDataOUT_out;
-                com.BuscarPathProgramaArreglo(pArrPrograma_in_wcf, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_out);
                 pDataOUT = pDataOUT_out;
             }
             catch (FaultException ex)
@@ -461,9 +458,7 @@ namespace KNmRcNSwBD
 
             try
             {
-                object[] pDatain = (object[])pDataIN;
-                int r = com.GenerarRMT(pDatain);
-                return r;
+                return com.GenerarRMT((object[])pDataIN);
                 
 
 
@@ -492,8 +487,7 @@ namespace KNmRcNSwBD
         {
             try
             {
-                object[] pDataIN_wcf = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_wcf);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -523,9 +517,8 @@ namespace KNmRcNSwBD
         {
             try
             {
-                object[] pDataIN_wcf = (object[])pDataIN;
                 object[] pDataOUT_out;
-                int r = com.EjecutarSQL(pDataIN_wcf, out pDataOUT_out, out pStError);
+                int r = com.EjecutarSQL((object[])pDataIN, out pDataOUT_out, out pStError);
 
               
 
@@ -543,9 +536,8 @@ namespace KNmRcNSwBD
             {
                 InicializaServer();
 
-                object[] pDataIN_wcf = (object[])pDataIN;
                 object[] pDataOUT_out;
-                int r = com.EjecutarSQL(pDataIN_wcf, out pDataOUT_out, out pStError);
+                int r = com.EjecutarSQL((object[])pDataIN, out pDataOUT_out, out pStError);
                 pDataOUT = pDataOUT_out;
                 return r;
             }
