@@ -186,7 +186,7 @@ namespace KNmRcNSwBD
             }
             catch (TimeoutException ex)
             {
-                // Unlike ApplyUpdates and GetRecords, a timeout here is not retried; the caller
+                // Unlike GetRecords, a timeout here is not retried; the caller
                 // gets the inactivity message and must log in again.
                 throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
